@@ -1,0 +1,114 @@
+using System; using System.Collections.Generic; using System.Dynamic; using System.Linq; using System.Net; using System.Text;
+using Xamarin.Forms; using Xamarin.Essentials;
+
+namespace TelsaVia.Pages
+{
+
+    public partial class Login : ContentPage
+    {
+        
+
+
+        /// <summary>
+        /// Handles a language pick: requests that language's texts from the server and applies them
+        /// to the page and to Session. Any exception, from the request, the JSON or the Base64
+        /// decoding, ends in one alert, and labels set before the failure keep the new text.
+        /// </summary>
+        private async void Lang_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                // Assumes langList enumerates in the same order as the picker's items; with
+                // nothing selected SelectedIndex is -1 and ElementAt throws.
+                var t1 = langList.ElementAt(lang.SelectedIndex);
+                var kv = t1.Key;
+
+                dynamic item = new ExpandoObject();
+                
+
+               
+                item.action = "cnl";
+                item.lang = kv;
+                string i = Newtonsoft.Json.JsonConvert.SerializeObject(item);
+
+                WebClient wc = new WebClient();
+                // UploadString blocks until the server answers, because this handler awaits
+                // nothing before it.
+                var response = wc.UploadString(Config.Api(), i);
+                dynamic resp = Newtonsoft.Json.JsonConvert.DeserializeObject(response);
+
+                if (Convert.ToString(resp.status) == "success")
+                {
+                    // Each server text arrives as Base64 of UTF-8 bytes; for example "SGk="
+                    // decodes to "Hi".
+                    title.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.title))));
+                    Lcountry.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.countryText))));
+                    Llang.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.languageText))));
+
+                    Lusername.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.usernameText))));
+                    Lpassword.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.passwordText))));
+
+                    btn.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.loginText))));
+
+
+                    // Only the key "ar" gets Start alignment; every other language gets End, so
+                    // the alignment is reset on each successful pick.
+                    if (kv == "ar")
+                    {
+                        Lcountry.HorizontalTextAlignment = TextAlignment.Start;
+                        Llang.HorizontalTextAlignment = TextAlignment.Start;
+                        Lusername.HorizontalTextAlignment = TextAlignment.Start;
+                        Lpassword.HorizontalTextAlignment = TextAlignment.Start;
+
+                    }
+                    else
+                    {
+                        Lcountry.HorizontalTextAlignment = TextAlignment.End;
+                        Llang.HorizontalTextAlignment = TextAlignment.End;
+                        Lusername.HorizontalTextAlignment = TextAlignment.End;
+                        Lpassword.HorizontalTextAlignment = TextAlignment.End;
+
+                    }
+
+
+                    tac.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.tac))));
+                    policies.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.policies))));
+                    fpassword.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.fpassword))));
+                    trade.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.trademarks))));
+
+
+                    // cpr is decoded twice, once for the label and once for Session; both must
+                    // keep reading the same field.
+                    cpr.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr))));
+                    fsu.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.sfr))));
+
+                    // These Session captions are kept for later pages and are only replaced on a
+                    // successful response.
+                    Session.cpr = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr))));
+                    Session.pelsalor = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor))));
+                    Session.imahomework = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.imahomework))));
+
+                    Session.logout = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.logout))));
+
+
+
+                    Session.training = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.training))));
+
+
+
+                }
+                else
+                {
+                    // Not awaited, so the handler returns before this alert is dismissed.
+                    DisplayAlert("Error", Convert.ToString(resp.message), "Ok");
+                }
+            }
+            catch (Exception err)
+            {
+                await DisplayAlert("Oops something went wrong", err.Message, "Ok");
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+
+namespace TelsaVia.Pages
+{
+	public partial class Login : ContentPage
+	{
+		/// <summary>
+		/// Runs on each country pick. Sends a time_zone request for that country and, on success,
+		/// sets public_t to the server time in that country's zone.
+		/// </summary>
+		async void Country_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			// Request, parse or time zone lookup failures all end in the alert below.
+			try
+			{
+				// Country name
+				var name = countryName.ElementAt(country.SelectedIndex).Key;
+
+				// Check information with the server
+				dynamic jsonData = new System.Dynamic.ExpandoObject();
+				jsonData.action = "time_zone";
+				jsonData.country = name;
+
+				// create json string
+				string jsonString = JsonConvert.SerializeObject(jsonData);
+
+				// send request
+				var request = new WebClient();
+				dynamic response = JsonConvert.DeserializeObject(
+					request.UploadString(Config.Api(), jsonString));
+
+				// if success
+				if (Convert.ToString(response.status) == "success")
+				{
+					// Convert time from utc
+					double server_time = response.data.servertime;
+					// The server time is read as seconds since the Unix epoch. For example, 86400
+					// gives 2 Jan 1970 00:00 UTC.
+					DateTime date_time = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+					date_time = date_time.AddSeconds(server_time);
+
+					// Get timezone information
+					TimeZoneInfo tzi = TimeZoneInfo.FindSystemTimeZoneById(
+						Convert.ToString(response.data.timezone));
+					public_t = TimeZoneInfo.ConvertTimeFromUtc(date_time, tzi);
+					public_tick = public_t.Ticks;
+
+					// Only the first successful pick starts the loop. Later picks just overwrite
+					// public_t, and the running loop carries on from the new value.
+					if (isTicking == false)
+					{
+						// Start ticking
+						isTicking = true;
+						await System.Threading.Tasks.Task.Run(() => Ticking());
+					}
+				}
+				else
+				{
+					DisplayAlert("Error", Convert.ToString(response.message), "Ok");
+				}
+			}
+			catch (Exception ex)
+			{
+				// Something went wrong
+				await DisplayAlert("Oops something went wrong", ex.Message, "Ok");
+			}
+		}
+
+		async void Ticking()
+		{
+			// A timer ticking thread
+			while (true)
+			{
+				// Adds the same 500 ms that the loop sleeps, so the clock stays roughly in step
+				// with real time.
+				public_t = public_t.AddMilliseconds(500);
+				public_tick = public_t.Ticks;
+
+				System.Threading.Thread.Sleep(500);
+			}
+		}
+	}
+}
