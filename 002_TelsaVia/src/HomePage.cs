@@ -158,6 +158,22 @@ namespace TelsaVia
             Content = scroll;
         }
 
+        /// <summary>
+        /// The e-book tile signs in to the e-book platform.
+        /// </summary>
+        private async void StartEbookTap()
+        {
+            await ManageUserAsync();
+        }
+
+        /// <summary>
+        /// The homework tile signs in to the homework platform.
+        /// </summary>
+        private async void StartHomeworkTap()
+        {
+            await FunctionAsync();
+        }
+
         private void Logout_Clicked(object sender, EventArgs e)
         {
             // The colour change is the immediate feedback for the tap. The page itself goes away

@@ -1,5 +1,4 @@
 using TelsaVia.Pages;
-using TelsaVia.Services;
 using Newtonsoft.Json;
 using System;
 using System.Dynamic;

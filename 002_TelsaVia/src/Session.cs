@@ -26,6 +26,11 @@ namespace TelsaVia
         public static string training { get; set; }
         public static string imahomework { get; set; }
         public static string masterId { get; set; }
+        public static string url_session_title { get; set; }
+        public static string url_session_message { get; set; }
+        public static string url_session_ok { get; set; }
+        public static string url_session_no { get; set; }
+        public static string pelsalor_label { get; set; }
         /// <summary>
         /// This is the only member with a starting value.
         /// </summary>

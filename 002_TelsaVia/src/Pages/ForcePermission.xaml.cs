@@ -1,4 +1,3 @@
-using TelsaVia.Models;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using System;

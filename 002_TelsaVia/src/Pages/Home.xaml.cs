@@ -1,4 +1,3 @@
-using TelsaVia.Models;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;

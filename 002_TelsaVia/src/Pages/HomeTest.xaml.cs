@@ -1,9 +1,6 @@
 using System;
 using Xamarin.Essentials;
-using TelsaVia.Sub_Pages;
 using System.Threading.Tasks;
-using TelsaVia.Sub_Pages.iPads;
-using TelsaVia.Pages.iPads;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 

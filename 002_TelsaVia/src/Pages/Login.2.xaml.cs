@@ -1,19 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using TelsaVia.External_App_Tools;
-using TelsaVia.WebSV_Services;
 using Newtonsoft.Json;
 using Plugin.Permissions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static TelsaVia.External_App_Tools.ProcessComplete;
-using static TelsaVia.External_App_Tools.ToolsLib;
-using static TelsaVia.External_App_Tools.ToolsMethods;
-using static TelsaVia.SQLite.SQLiteAsyncPool;
-using static TelsaVia.External_App_Tools.ApplicationData;
-using static TelsaVia.External_App_Tools.MsgAlertTool;
-using static TelsaVia.External_App_Tools.SMSTimeCallbackTool;
 
 
 namespace TelsaVia.Pages

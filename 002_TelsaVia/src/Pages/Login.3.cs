@@ -93,6 +93,11 @@ namespace TelsaVia.Pages
 
 
                     Session.training = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.training))));
+                    Session.url_session_title = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_title))));
+                    Session.url_session_message = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_message))));
+                    Session.url_session_ok = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_ok))));
+                    Session.url_session_no = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_no))));
+                    Session.pelsalor_label = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor_label))));
 
 
 
