@@ -461,6 +461,8 @@ namespace TelsaVia.Pages
                         content,
                         btn,
                         indicator,
+                        subContent,
+                        fsu,
                         cpr
                     }
                 }

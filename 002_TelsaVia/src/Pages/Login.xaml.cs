@@ -55,6 +55,12 @@ namespace TelsaVia.Pages
 					{
 						// Start ticking
 						isTicking = true;
+						// The My Time label shows public_tick every second from here on.
+						ClockTickStateMachine clock = default(ClockTickStateMachine);
+						clock.builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
+						clock.thisRef = this;
+						clock.state = -1;
+						clock.builder.Start(ref clock);
 						await System.Threading.Tasks.Task.Run(() => Ticking());
 					}
 				}
