@@ -20,7 +20,7 @@ namespace Server
         readonly HttpListener listener = new HttpListener();
         readonly string key;
         readonly JsonNode data;
-        readonly ConcurrentDictionary<WebSocket, bool> links = new ConcurrentDictionary<WebSocket, bool>();
+        readonly ConcurrentDictionary<WebSocket, HttpListenerContext> links = new ConcurrentDictionary<WebSocket, HttpListenerContext>();
 
         public string Api { get; }
         public string Socket { get; }
@@ -56,9 +56,10 @@ namespace Server
         /// </summary>
         public void DropLinks()
         {
-            foreach (var link in links.Keys)
+            foreach (var link in links)
             {
-                link.Abort();
+                link.Key.Abort();
+                link.Value.Response.Abort();
             }
         }
 
@@ -90,7 +91,7 @@ namespace Server
             var path = context.Request.Url.AbsolutePath;
             if (path == "/socket" && context.Request.IsWebSocketRequest)
             {
-                await Hold((await context.AcceptWebSocketAsync(null)).WebSocket);
+                await Hold((await context.AcceptWebSocketAsync(null)).WebSocket, context);
                 return;
             }
             if (path != "/apiv2/index/" || context.Request.HttpMethod != "POST")
@@ -121,9 +122,9 @@ namespace Server
             context.Response.Close();
         }
 
-        async Task Hold(WebSocket link)
+        async Task Hold(WebSocket link, HttpListenerContext context)
         {
-            links[link] = true;
+            links[link] = context;
             Console.WriteLine("live link opened (" + Links + " open)");
             var buffer = new byte[1024];
             try

@@ -29,6 +29,11 @@ namespace TabletHost
         /// </summary>
         public static Page Shown { get; private set; }
 
+        /// <summary>
+        /// The shown page's items as last printed, numbered from 1 in the commands.
+        /// </summary>
+        public static IReadOnlyList<string> Lines => lines;
+
         public static void Main(string[] args)
         {
             Start();

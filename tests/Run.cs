@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Server;
+using TabletHost;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelsaVia.Tests
+{
+    /// <summary>
+    /// Starts the app on the stand-in tablet against the school's server, run in this process, and
+    /// drives it as a user would.
+    /// </summary>
+    static class Run
+    {
+        static StringWriter printed;
+        static SchoolServer server;
+
+        public static SchoolServer Server
+        {
+            get
+            {
+                if (server == null)
+                {
+                    // Each Login's clock keeps a pool thread for good.
+                    ThreadPool.SetMinThreads(200, 200);
+                    var free = new TcpListener(IPAddress.Loopback, 0);
+                    free.Start();
+                    var port = ((IPEndPoint)free.LocalEndpoint).Port;
+                    free.Stop();
+                    server = new SchoolServer(port);
+                }
+                return server;
+            }
+        }
+
+        /// <summary>
+        /// A new app on a tablet that has the given permissions and a last known location.
+        /// </summary>
+        public static void App(string permissions = "Storage,Camera,Microphone", string refused = null, string api = null)
+        {
+            Environment.SetEnvironmentVariable("DEVICE_PERMISSIONS", permissions);
+            Environment.SetEnvironmentVariable("DEVICE_REFUSED", refused);
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", "1.35,103.8");
+            Environment.SetEnvironmentVariable("TELSAVIA_SERVER", api ?? Server.Api);
+            Environment.SetEnvironmentVariable("DEVICE_PREFERENCES", Path.Combine(Path.GetTempPath(), "telsavia-tests-preferences"));
+            printed = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(printed));
+            Tablet.Start();
+        }
+
+        /// <summary>
+        /// A new app showing the page made on the main thread, with a student signed in.
+        /// </summary>
+        public static void Page(Func<Page> page, string user = "student")
+        {
+            App();
+            Session.username = user;
+            Session.password = user + "-pass";
+            Session.language = "en";
+            Session.country = "Singapore";
+            Session.classId = "";
+            Session.server = Server.Socket;
+            Session.pelsalor = "E-Book";
+            Session.imahomework = "Homework";
+            Session.training = "Training";
+            Session.logout = "Logout";
+            Tablet.Invoke(() => Application.Current.MainPage = page());
+        }
+
+        /// <summary>
+        /// What the tablet printed since the app started.
+        /// </summary>
+        public static string Printed => printed.ToString();
+
+        /// <summary>
+        /// Runs each command, with "N" standing for the number of the first item whose line is, or
+        /// else holds, the text after the '|': "tap N|button: Login".
+        /// </summary>
+        public static void Do(params string[] commands)
+        {
+            foreach (var command in commands)
+            {
+                var parts = command.Split('|');
+                var line = parts[0];
+                if (parts.Length > 1)
+                {
+                    Until(() => Tablet.Lines.Any(l => l.Contains(parts[1])), parts[1]);
+                    var n = Tablet.Invoke(() => Tablet.Lines.Contains(parts[1])
+                        ? Tablet.Lines.ToList().IndexOf(parts[1]) + 1
+                        : Tablet.Lines.ToList().FindIndex(l => l.Contains(parts[1])) + 1);
+                    line = line.Replace(" N", " " + n);
+                }
+                Tablet.Command(line);
+            }
+        }
+
+        public static void Until(Func<bool> condition, string what)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Tablet.Invoke(condition))
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "waited for " + what + "; printed:\n" + Printed);
+                Thread.Sleep(50);
+            }
+        }
+
+        /// <summary>
+        /// The first element of the shown page that matches.
+        /// </summary>
+        public static T Find<T>(Func<T, bool> match, Element element = null) where T : Element
+        {
+            element = element ?? Tablet.Shown;
+            if (element is T found && match(found))
+            {
+                return found;
+            }
+            return ((IElementController)element).LogicalChildren.Select(child => Find(match, child)).FirstOrDefault(child => child != null);
+        }
+
+        public static void Printing(string text)
+        {
+            Until(() => Printed.Contains(text), text);
+        }
+
+        public static void Showing<T>()
+        {
+            Until(() => Tablet.Shown is T, typeof(T).Name);
+        }
+    }
+}
