@@ -190,7 +190,7 @@ namespace TabletHost
 
         static void Back()
         {
-            if (Shown == null || ((Page)Shown).SendBackButtonPressed())
+            if (Shown == null || Shown.SendBackButtonPressed())
             {
                 return;
             }
