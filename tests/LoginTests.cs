@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using TabletHost;
@@ -57,14 +58,30 @@ namespace TelsaVia.Tests
         [Fact]
         public void CountryPickShowsItsTimeTickingOnMyTime()
         {
+            // A second Login, after a logout.
             Run.App();
+            SignIn("visitor", "visitor-pass");
+            Run.Until(() => Run.Find<WebView>(web => web.IsVisible) != null, "the player");
+            Run.Do("type N https://video-api.ebookplayer.example/x?logout|web:");
+            Run.Showing<Login>();
             Run.Do("pick N 1|picker Country");
             var cairo = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById("Africa/Cairo"));
-            // Every Login made in this process adds its own ticking to the shared clock, so the
-            // shown time may run ahead by some seconds.
+            // The clocks of Login pages left behind each add a second to the shared time between
+            // the loop's steps, so the shown time may run ahead by some seconds.
             Run.Until(() => Shown() is TimeSpan shown && Math.Abs((shown - cairo.TimeOfDay).TotalMinutes) < 3, "Cairo's time");
-            var first = Shown();
-            Run.Until(() => Shown() != first, "the next second");
+
+            // Most steps of the label are one second.
+            var last = Shown().Value;
+            var steps = new List<double>();
+            while (steps.Count < 5)
+            {
+                var next = last;
+                Run.Until(() => (next = Shown().Value) != last, "the next second");
+                steps.Add((next - last).TotalSeconds);
+                last = next;
+            }
+            steps.Sort();
+            Assert.Equal(1, steps[2]);
         }
 
         static TimeSpan? Shown()

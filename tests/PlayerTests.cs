@@ -67,12 +67,21 @@ namespace TelsaVia.Tests
             // two rounds of their checks, and only this test's Home2 goes on checking.
             WebSocket.Close();
             System.Threading.Thread.Sleep(6500);
-            Home2("ebook");
+            Home2("homework");
             Run.Until(() => WebSocket.IsOnline(), "the live link");
             Run.Server.DropLinks();
             Run.Showing<LostConnection>();
             System.Threading.Thread.Sleep(3500);
             Assert.Single(Run.Printed.Split('\n'), line => line == "Connection Closed");
+
+            // Back only retries: while the link can't be made the page stays.
+            var server = Session.server;
+            Session.server = "ws://127.0.0.1:9/socket";
+            Run.Do("back");
+            Run.Printing("WebSocket: ");
+            Run.Do("show");
+            Assert.IsType<LostConnection>(Tablet.Shown);
+            Session.server = server;
             Run.Do("tap N|button: Reconnect");
             Run.Showing<Home2>();
             Assert.True(WebSocket.IsOnline());

@@ -29,8 +29,6 @@ namespace TelsaVia.Tests
             {
                 if (server == null)
                 {
-                    // Each Login's clock keeps a pool thread for good.
-                    ThreadPool.SetMinThreads(200, 200);
                     var free = new TcpListener(IPAddress.Loopback, 0);
                     free.Start();
                     var port = ((IPEndPoint)free.LocalEndpoint).Port;

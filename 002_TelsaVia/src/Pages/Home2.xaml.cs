@@ -38,10 +38,8 @@ namespace TelsaVia.Pages
             else
             {
                 wb.Source = "https://video-api.ebookplayer.example/auto-login/" + Session.key;
-                // Only the non-homework platform builds the lost page, so a push from CheckOnline
-                // on the homework platform has no page from this constructor.
-                StaticPage.lostPage = new LostConnection(this);
             }
+            StaticPage.lostPage = new LostConnection(this);
                 
 
             wb.Navigated += Wb_Navigated;

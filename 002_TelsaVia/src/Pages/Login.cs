@@ -29,6 +29,7 @@ namespace TelsaVia.Pages
         object current_data;
         DateTime timeUtc;
         bool isTicking;
+        static bool timeTicking;
         static DateTime public_t;
         static long public_tick;
         /// <summary>

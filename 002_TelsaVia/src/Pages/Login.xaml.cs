@@ -49,8 +49,9 @@ namespace TelsaVia.Pages
 					public_t = TimeZoneInfo.ConvertTimeFromUtc(date_time, tzi);
 					public_tick = public_t.Ticks;
 
-					// Only the first successful pick starts the loop. Later picks just overwrite
-					// public_t, and the running loop carries on from the new value.
+					// Only this page's first successful pick starts its My Time label, and only the
+					// first in the app starts the loop. Later picks just overwrite public_t, and the
+					// running loop carries on from the new value.
 					if (isTicking == false)
 					{
 						// Start ticking
@@ -61,7 +62,11 @@ namespace TelsaVia.Pages
 						clock.thisRef = this;
 						clock.state = -1;
 						clock.builder.Start(ref clock);
-						await System.Threading.Tasks.Task.Run(() => Ticking());
+						if (timeTicking == false)
+						{
+							timeTicking = true;
+							await System.Threading.Tasks.Task.Run(() => Ticking());
+						}
 					}
 				}
 				else

@@ -53,7 +53,6 @@ namespace TelsaVia.Pages
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
-            base.OnBackButtonPressed();
             Task.Run(() => WebSocket.Connect()).ContinueWith((task) => StaticPage.home.CheckOnline());
             // Returning true consumes the back press.
             return true;
