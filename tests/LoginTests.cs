@@ -61,7 +61,6 @@ namespace TelsaVia.Tests
             // A second Login, after a logout.
             Run.App();
             SignIn("visitor", "visitor-pass");
-            Run.Until(() => Run.Find<WebView>(web => web.IsVisible) != null, "the player");
             Run.Do("type N https://video-api.ebookplayer.example/x?logout|web:");
             Run.Showing<Login>();
             Run.Do("pick N 1|picker Country");

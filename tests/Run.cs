@@ -87,16 +87,23 @@ namespace TelsaVia.Tests
             foreach (var command in commands)
             {
                 var parts = command.Split('|');
-                var line = parts[0];
-                if (parts.Length > 1)
+                if (parts.Length == 1)
                 {
-                    Until(() => Tablet.Lines.Any(l => l.Contains(parts[1])), parts[1]);
-                    var n = Tablet.Invoke(() => Tablet.Lines.Contains(parts[1])
-                        ? Tablet.Lines.ToList().IndexOf(parts[1]) + 1
-                        : Tablet.Lines.ToList().FindIndex(l => l.Contains(parts[1])) + 1);
-                    line = line.Replace(" N", " " + n);
+                    Tablet.Command(command);
+                    continue;
                 }
-                Tablet.Command(line);
+                // The item is found and used in one step on the main thread, so the page can't
+                // change in between.
+                Until(() =>
+                {
+                    var lines = Tablet.Lines.ToList();
+                    var n = lines.Contains(parts[1]) ? lines.IndexOf(parts[1]) + 1 : lines.FindIndex(l => l.Contains(parts[1])) + 1;
+                    if (n > 0)
+                    {
+                        Tablet.Command(parts[0].Replace(" N", " " + n));
+                    }
+                    return n > 0;
+                }, parts[1]);
             }
         }
 
