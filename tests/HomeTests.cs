@@ -11,6 +11,7 @@ namespace TelsaVia.Tests
         public void StudentTilesSignInToHome2AndLogoutClearsSession()
         {
             Run.Page(() => new HomePage());
+            Assert.True(Run.FreeWhileServerIsSilent("tap N|label: E-Book"));
             Run.Do("tap N|label: E-Book");
             Run.Showing<Home2>();
             Assert.Equal("ebook", Session.platform);

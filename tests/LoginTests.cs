@@ -44,14 +44,14 @@ namespace TelsaVia.Tests
         {
             Run.App();
             Run.Do("pick N 1|picker Language");
-            Run.Printing("label: البلد");
+            Run.Until(() => Run.Find<Label>(l => l.Text == "البلد") != null, "the Arabic texts");
             Run.Printing("button: تسجيل الدخول");
             Assert.Equal(TextAlignment.Start, Run.Find<Label>(l => l.Text == "البلد").HorizontalTextAlignment);
             Assert.Equal("تسجيل الخروج", Session.logout);
             Assert.Equal("لا تزال هناك حصة مفتوحة. هل تتابع إلى {0}؟", Session.url_session_message);
             Assert.Equal("المنصة", Session.pelsalor_label);
             Run.Do("pick N 0|picker Language");
-            Run.Printing("label: Country");
+            Run.Until(() => Run.Find<Label>(l => l.Text == "Country") != null, "the English texts");
             Assert.Equal(TextAlignment.End, Run.Find<Label>(l => l.Text == "Country").HorizontalTextAlignment);
         }
 
@@ -81,6 +81,9 @@ namespace TelsaVia.Tests
             }
             steps.Sort();
             Assert.Equal(1, steps[2]);
+
+            // The tablet waits for no answer.
+            Assert.True(Run.FreeWhileServerIsSilent("pick N 0|picker Country"));
         }
 
         static TimeSpan? Shown()
@@ -97,7 +100,9 @@ namespace TelsaVia.Tests
         [Fact]
         public void StudentSignsInToHomePage()
         {
+            // Location is on, with no fix cached yet.
             Run.App();
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION_CACHED", "no");
             SignIn("student", "student-pass");
             Run.Showing<HomePage>();
             Assert.Equal("student", Session.username);
@@ -139,7 +144,7 @@ namespace TelsaVia.Tests
 
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", null);
             Run.Do("tap N|button: Sign in");
-            Run.Printing("Please enable your location services");
+            Run.Printing("Location services are off.");
 
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", "1.35,103.8");
             Run.Do("tap N|button: Sign in");
@@ -167,7 +172,10 @@ namespace TelsaVia.Tests
         public void AppearingAsksForCameraThenMicrophone()
         {
             Run.App("Storage", "Camera,Microphone");
-            Run.Printing("Permission asked: Camera" + Environment.NewLine + "Permission asked: Microphone");
+            // The server, in this process, may print in between.
+            Run.Printing("Permission asked: Microphone");
+            var printed = Run.Printed;
+            Assert.InRange(printed.IndexOf("Permission asked: Camera"), 0, printed.IndexOf("Permission asked: Microphone"));
         }
     }
 }

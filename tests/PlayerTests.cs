@@ -53,11 +53,15 @@ namespace TelsaVia.Tests
             Run.Do("show");
             Assert.Single(Run.Printed.Split('\n'), line => line.Contains("?cache"));
 
+            Run.Until(() => WebSocket.IsOnline(), "the live link");
             Run.Do("type N " + main + "?logout|web:");
             Run.Showing<Login>();
             Assert.Equal("", Session.key);
             Assert.Equal("", Session.currentUrl);
             Assert.False(WebSocket.IsOnline());
+            // The link's checks stop with it.
+            System.Threading.Thread.Sleep(3500);
+            Assert.DoesNotContain("Connection Closed", Run.Printed);
         }
 
         [Fact]
@@ -105,13 +109,14 @@ namespace TelsaVia.Tests
         }
 
         [Fact]
-        public void WorkspaceLogoutAsksAndNoShowsTheError()
+        public void WorkspaceLogoutAsksAndNoKeepsThePage()
         {
             Run.Page(() => new HomeTest());
             Run.Printing("web: https://workspace.example/workspace/Canvas/index.html");
             Run.Printing("spinner");
-            Run.Do("answer no", "tap N|label: Logout");
-            Run.Printing("alert \"\": \"Logout error. Please contact our system administrator \"");
+            Run.Do("answer no", "tap N|label: Logout", "show");
+            Assert.IsType<HomeTest>(Tablet.Shown);
+            Assert.DoesNotContain("Logout error", Run.Printed);
             Run.Do("tap N|label: Logout");
             Run.Showing<Login>();
             Assert.Equal("", Session.username);

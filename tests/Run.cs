@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Server;
 using TabletHost;
 using Xamarin.Forms;
@@ -21,6 +22,7 @@ namespace TelsaVia.Tests
     static class Run
     {
         static StringWriter printed;
+        static TextWriter writer;
         static SchoolServer server;
 
         public static SchoolServer Server
@@ -47,10 +49,12 @@ namespace TelsaVia.Tests
             Environment.SetEnvironmentVariable("DEVICE_PERMISSIONS", permissions);
             Environment.SetEnvironmentVariable("DEVICE_REFUSED", refused);
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", "1.35,103.8");
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION_CACHED", null);
             Environment.SetEnvironmentVariable("TELSAVIA_SERVER", api ?? Server.Api);
             Environment.SetEnvironmentVariable("DEVICE_PREFERENCES", Path.Combine(Path.GetTempPath(), "telsavia-tests-preferences"));
             printed = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(printed));
+            writer = TextWriter.Synchronized(printed);
+            Console.SetOut(writer);
             Tablet.Start();
         }
 
@@ -60,6 +64,8 @@ namespace TelsaVia.Tests
         public static void Page(Func<Page> page, string user = "student")
         {
             App();
+            // The first Login's language answer, which sets Session's texts, is in.
+            Until(() => Tablet.Lines.Contains("button: Sign in"), "the Login's texts");
             Session.username = user;
             Session.password = user + "-pass";
             Session.language = "en";
@@ -76,7 +82,17 @@ namespace TelsaVia.Tests
         /// <summary>
         /// What the tablet printed since the app started.
         /// </summary>
-        public static string Printed => printed.ToString();
+        public static string Printed
+        {
+            get
+            {
+                // The writer's lock keeps out writes while it is read.
+                lock (writer)
+                {
+                    return printed.ToString();
+                }
+            }
+        }
 
         /// <summary>
         /// Runs each command, with "N" standing for the number of the first item whose line is, or
@@ -105,6 +121,26 @@ namespace TelsaVia.Tests
                     return n > 0;
                 }, parts[1]);
             }
+        }
+
+        /// <summary>
+        /// Runs the command while the API server takes requests and doesn't answer: true where the
+        /// tablet was free again within a second.
+        /// </summary>
+        public static bool FreeWhileServerIsSilent(string command)
+        {
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var api = Config.SERVER;
+            Config.SERVER = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/";
+            var alerts = Printed.Split("went wrong").Length;
+            var doing = Task.Run(() => Do(command));
+            var free = doing.Wait(1000);
+            silent.Stop();
+            doing.Wait();
+            Config.SERVER = api;
+            Until(() => Printed.Split("went wrong").Length > alerts, "the failed request's alert");
+            return free;
         }
 
         public static void Until(Func<bool> condition, string what)

@@ -38,9 +38,9 @@ namespace TelsaVia
                 string _user = JsonConvert.SerializeObject(user);
 
                 var client = new WebClient();
-                // UploadString is synchronous, so the calling thread waits for the whole exchange;
-                // a network or HTTP error throws and ends up in the catch below.
-                var user_json = client.UploadString(Config.Api(), _user);
+                // The upload is awaited, so the page stays responsive during the exchange; a
+                // network or HTTP error throws and ends up in the catch below.
+                var user_json = await client.UploadStringTaskAsync(Config.Api(), _user);
                 
                 dynamic data = JsonConvert.DeserializeObject(user_json); 
                 

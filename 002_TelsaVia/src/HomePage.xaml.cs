@@ -39,9 +39,9 @@ namespace TelsaVia
 
                 string body = JsonConvert.SerializeObject(bodyRequest);
                 var httpClient = new WebClient();
-                // UploadString is synchronous and blocks the calling thread until the server
-                // answers; a network or HTTP failure throws and lands in the catch below.
-                dynamic dt = JsonConvert.DeserializeObject(httpClient.UploadString(Config.Api(), body));
+                // The upload is awaited, so the page stays responsive until the server answers; a
+                // network or HTTP failure throws and lands in the catch below.
+                dynamic dt = JsonConvert.DeserializeObject(await httpClient.UploadStringTaskAsync(Config.Api(), body));
 
                 // Any status other than "success", including a missing one, is treated as a
                 // failure and shows the server's message.

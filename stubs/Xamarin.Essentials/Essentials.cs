@@ -1,6 +1,6 @@
 // Stand-in for the Xamarin.Essentials device APIs on the stand-in tablet (stubs/TabletHost): the
 // served package throws off-device, so only the members the app calls are here, answering from
-// this machine and from the settings DEVICE_LOCATION and DEVICE_PREFERENCES.
+// this machine and from the settings DEVICE_LOCATION, DEVICE_LOCATION_CACHED and DEVICE_PREFERENCES.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -72,17 +72,39 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
     }
 
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException(string message) : base(message)
+        {
+        }
+    }
+
     public static class Geolocation
     {
         /// <summary>
-        /// The setting DEVICE_LOCATION ("lat,long"), read at each call; null where it is unset.
+        /// The cached fix: the setting DEVICE_LOCATION ("lat,long"), read at each call; null where
+        /// it is unset (location off) or DEVICE_LOCATION_CACHED is "no" (nothing cached yet).
         /// </summary>
         public static Task<Location> GetLastKnownLocationAsync()
         {
             var setting = Environment.GetEnvironmentVariable("DEVICE_LOCATION");
-            if (string.IsNullOrEmpty(setting))
+            if (string.IsNullOrEmpty(setting) || Environment.GetEnvironmentVariable("DEVICE_LOCATION_CACHED") == "no")
             {
                 return Task.FromResult<Location>(null);
+            }
+            return GetLocationAsync();
+        }
+
+        /// <summary>
+        /// A fresh fix: the setting DEVICE_LOCATION. Where it is unset, location is off and this
+        /// throws, as on a device.
+        /// </summary>
+        public static Task<Location> GetLocationAsync()
+        {
+            var setting = Environment.GetEnvironmentVariable("DEVICE_LOCATION");
+            if (string.IsNullOrEmpty(setting))
+            {
+                return Task.FromException<Location>(new FeatureNotEnabledException("Location services are off."));
             }
             var parts = setting.Split(',');
             return Task.FromResult(new Location

@@ -20,7 +20,8 @@ namespace TelsaVia.Pages
 
         /// <summary>
         /// Public static loop flag for CheckOnline. Cleared on the first failed check, so the lost
-        /// page is pushed at most once until it is set back to true.
+        /// page is pushed at most once until it is set back to true, and at logout, so the checks
+        /// stop.
         /// </summary>
         public static bool StartAlready = true;
 
@@ -109,7 +110,7 @@ namespace TelsaVia.Pages
                         
                     }
                 })
-                );
+                ).Unwrap();
             }
         }
 
@@ -140,7 +141,7 @@ namespace TelsaVia.Pages
 
             // The portal signals logout through the URL. Session fields are blanked, the cookie
             // container is replaced so that the next login starts without old cookies, and the
-            // socket is closed before the login page becomes the root page.
+            // checks stop and the socket is closed before the login page becomes the root page.
             if (e.Url.Contains("?logout"))
             {
                 Session.password = "";
@@ -161,6 +162,7 @@ namespace TelsaVia.Pages
                 Session.masterId = "";
                 this.wb.Cookies = new System.Net.CookieContainer(1); //clean up cookie
 
+                StartAlready = false;
                 WebSocket.Close();
                 Application.Current.MainPage = new Login();
             }
@@ -210,13 +212,9 @@ namespace TelsaVia.Pages
                 Session.server = "";
                 Session.masterId = "";
 
+                StartAlready = false;
                 WebSocket.Close();
                 Application.Current.MainPage = new Login();
-            }
-            else
-            {
-                // Shown when the user answers "No" to the logout prompt.
-                await DisplayAlert("", "Logout error. Please contact our system administrator ", "OK");
             }
         }
     }

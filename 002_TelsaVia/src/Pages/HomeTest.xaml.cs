@@ -68,10 +68,6 @@ namespace TelsaVia.Pages
                 // cannot return here after logout.
                 Xamarin.Forms.Application.Current.MainPage = new Login(null);
             }
-            else 
-            {
-                await DisplayAlert("", "Logout error. Please contact our system administrator ", "OK");            
-			}
         }
 
 

@@ -32,9 +32,15 @@ namespace TelsaVia.Pages
                 string i = Newtonsoft.Json.JsonConvert.SerializeObject(item);
 
                 WebClient wc = new WebClient();
-                // UploadString blocks until the server answers, because this handler awaits
-                // nothing before it.
-                var response = wc.UploadString(Config.Api(), i);
+                // The upload is awaited, so the page stays responsive until the server answers.
+                var response = await wc.UploadStringTaskAsync(Config.Api(), i);
+
+                // A pick made while this request ran sends its own, so this older answer is left.
+                if (langList.ElementAt(lang.SelectedIndex).Key != kv)
+                {
+                    return;
+                }
+
                 dynamic resp = Newtonsoft.Json.JsonConvert.DeserializeObject(response);
 
                 if (Convert.ToString(resp.status) == "success")

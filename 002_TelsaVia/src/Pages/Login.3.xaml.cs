@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -43,15 +44,15 @@ namespace TelsaVia.Pages
 
                 String json = JsonConvert.SerializeObject(data);
                 WebClient webClient = new WebClient();
-                // UploadString blocks the calling thread until the server answers; network errors
-                // surface as exceptions caught below.
-                dynamic result = JsonConvert.DeserializeObject(webClient.UploadString(Config.Api(), json));
+                // The upload is awaited, so the page stays responsive until the server answers;
+                // network errors surface as exceptions caught below.
+                dynamic result = JsonConvert.DeserializeObject(await webClient.UploadStringTaskAsync(Config.Api(), json));
 
                 if (Convert.ToString(result.status) == "success")
                 {
-                    // Only the cached position is read, so this returns null when no fix is
-                    // cached, and login then asks for location services.
-                    var location = await Geolocation.GetLastKnownLocationAsync();
+                    // The cached position is read first; with none cached, a fresh fix is taken.
+                    // Login asks for location services only when neither gives a position.
+                    var location = await Geolocation.GetLastKnownLocationAsync() ?? await Geolocation.GetLocationAsync();
                     if (location != null)
                     {
                         dynamic data2 = new ExpandoObject();
@@ -71,13 +72,13 @@ namespace TelsaVia.Pages
                         data2.device.dev_type = DevInfo.type;
                         data2.device.latitude = location.Latitude;
                         data2.device.longitude = location.Longitude;
-                        // Combined "lat,long" form, e.g. 1.5 and 103.8 give "1.5,103.8", using the
-                        // device culture's number format.
-                        data2.device.coordinates = location.Latitude.ToString() + "," + location.Longitude.ToString();
+                        // Combined "lat,long" form, e.g. 1.5 and 103.8 give "1.5,103.8", with a
+                        // decimal point whatever the device culture.
+                        data2.device.coordinates = location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture);
 
                         String json2 = JsonConvert.SerializeObject(data2);
                         WebClient webClient2 = new WebClient();
-                        dynamic result2 = JsonConvert.DeserializeObject(webClient2.UploadString(Config.Api(), json2));
+                        dynamic result2 = JsonConvert.DeserializeObject(await webClient2.UploadStringTaskAsync(Config.Api(), json2));
 
                         if (Convert.ToString(result2.status) == "success")
                         {
@@ -94,8 +95,8 @@ namespace TelsaVia.Pages
                             Session.password = password.Text;
                             Session.language = langList.ElementAt(lang.SelectedIndex).Key;
                             Session.country = country.SelectedItem.ToString();
-                            Session.latitude = location.Latitude.ToString();
-                            Session.longitude = location.Longitude.ToString();
+                            Session.latitude = location.Latitude.ToString(CultureInfo.InvariantCulture);
+                            Session.longitude = location.Longitude.ToString(CultureInfo.InvariantCulture);
                             Session.key = Convert.ToString(result2.data.token);
                             Session.loginType = Convert.ToString(result2.data.loginType);
                             Session.classId = Convert.ToString(result2.data.classId);

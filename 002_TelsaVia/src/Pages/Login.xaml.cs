@@ -31,7 +31,13 @@ namespace TelsaVia.Pages
 				// send request
 				var request = new WebClient();
 				dynamic response = JsonConvert.DeserializeObject(
-					request.UploadString(Config.Api(), jsonString));
+					await request.UploadStringTaskAsync(Config.Api(), jsonString));
+
+				// A pick made while this request ran sends its own, so this older answer is left.
+				if (countryName.ElementAt(country.SelectedIndex).Key != name)
+				{
+					return;
+				}
 
 				// if success
 				if (Convert.ToString(response.status) == "success")
