@@ -16,7 +16,7 @@ namespace TelsaVia
         /// Signs in for the ebook platform: on success it fills Session and replaces the root page,
         /// otherwise an alert is shown and Session stays as it was.
         /// </summary>
-        public async System.Threading.Tasks.Task ManageUserAsync(){                  
+        public async System.Threading.Tasks.Task EbookSignInAsync(){                  
                 try{
 
                 dynamic user = new ExpandoObject();
@@ -35,14 +35,14 @@ namespace TelsaVia
                 user.device.latitude = Session.latitude;
                 user.device.longitude = Session.longitude;
                 user.device.coordinates = Session.latitude+","+Session.longitude;
-                string _user = JsonConvert.SerializeObject(user);
+                string body = JsonConvert.SerializeObject(user);
 
                 var client = new WebClient();
                 // The upload is awaited, so the page stays responsive during the exchange; a
                 // network or HTTP error throws and ends up in the catch below.
-                var user_json = await client.UploadStringTaskAsync(Config.Api(), _user);
+                var answer = await client.UploadStringTaskAsync(Config.Api(), body);
                 
-                dynamic data = JsonConvert.DeserializeObject(user_json); 
+                dynamic data = JsonConvert.DeserializeObject(answer); 
                 
                 // Any status other than the exact lowercase "success", including a missing one,
                 // takes the error branch.

@@ -10,7 +10,7 @@ namespace TelsaVia
 {
     public partial class HomePage : ContentPage
     {
-        public async System.Threading.Tasks.Task FunctionAsync()
+        public async System.Threading.Tasks.Task HomeworkSignInAsync()
         {
             try
             {
@@ -41,25 +41,25 @@ namespace TelsaVia
                 var httpClient = new WebClient();
                 // The upload is awaited, so the page stays responsive until the server answers; a
                 // network or HTTP failure throws and lands in the catch below.
-                dynamic dt = JsonConvert.DeserializeObject(await httpClient.UploadStringTaskAsync(Config.Api(), body));
+                dynamic result = JsonConvert.DeserializeObject(await httpClient.UploadStringTaskAsync(Config.Api(), body));
 
                 // Any status other than "success", including a missing one, is treated as a
                 // failure and shows the server's message.
-                if (Convert.ToString(dt.status) == "success")
+                if (Convert.ToString(result.status) == "success")
                 {
                     dynamic session = new ExpandoObject();
-                    session.fid = Convert.ToString(dt.data.franchise);
-                    session.sid = Convert.ToString(dt.data.studentid);
-                    session.token = Convert.ToString(dt.data.token);
-                    session.language = Convert.ToString(dt.data.language);
-                    Session.channelId = Convert.ToString(dt.data.channel);
-                    Session.channelId = Convert.ToString(dt.data.channel);
-                    Session.channelWeb = Convert.ToString(dt.data.webChannel);
-                    Session.key = Convert.ToString(dt.data.token);
-                    Session.classId = Convert.ToString(dt.data.classid);
-                    Session.server = Convert.ToString(dt.data.socket);
-                    Session.loginType = Convert.ToString(dt.data.loginType);
-                    Session.franchise = Convert.ToString(dt.data.franchise);
+                    session.fid = Convert.ToString(result.data.franchise);
+                    session.sid = Convert.ToString(result.data.studentid);
+                    session.token = Convert.ToString(result.data.token);
+                    session.language = Convert.ToString(result.data.language);
+                    Session.channelId = Convert.ToString(result.data.channel);
+                    Session.channelId = Convert.ToString(result.data.channel);
+                    Session.channelWeb = Convert.ToString(result.data.webChannel);
+                    Session.key = Convert.ToString(result.data.token);
+                    Session.classId = Convert.ToString(result.data.classid);
+                    Session.server = Convert.ToString(result.data.socket);
+                    Session.loginType = Convert.ToString(result.data.loginType);
+                    Session.franchise = Convert.ToString(result.data.franchise);
                     Session.platform = "homework";
                     // MainPage is replaced rather than pushed, so the login page leaves the
                     // navigation stack and Back cannot return to it.
@@ -70,7 +70,7 @@ namespace TelsaVia
                 {
                     await DisplayAlert(
                         "error",
-                        Convert.ToString(dt.message),
+                        Convert.ToString(result.message),
                         "ok"
                     );
                 }

@@ -55,8 +55,8 @@ namespace TelsaVia
             Title = Config.NAME;
             // The background image is chosen per platform. Any value other than "iOS", including
             // Android, gets roribak.png.
-            var c = Device.RuntimePlatform == "iOS" ? "ebookbgios.png" : "roribak.png";
-            this.BackgroundImageSource = ImageSource.FromResource("TelsaVia.Images."+c);
+            var background = Device.RuntimePlatform == "iOS" ? "ebookbgios.png" : "roribak.png";
+            this.BackgroundImageSource = ImageSource.FromResource("TelsaVia.Images."+background);
             Grid gridLayout = new Grid
             {
                 Margin = new Thickness(0, 15, 0, 0),
@@ -69,7 +69,7 @@ namespace TelsaVia
             // screens it does not shrink to fit.
             gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300, GridUnitType.Absolute) });
             gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(300, GridUnitType.Absolute) });
-            var ebookwrapper = new Frame
+            var homework = new Frame
             {
                 BackgroundColor = Color.FromHex("#fffdf7"),
                 HasShadow = true,
@@ -140,7 +140,7 @@ namespace TelsaVia
             };
             // The homework tile goes in column 1 and the e-book tile in column 0, so the e-book
             // tile is drawn on the left.
-            gridLayout.Children.Add(ebookwrapper, 1, 0);
+            gridLayout.Children.Add(homework, 1, 0);
             gridLayout.Children.Add(ebook, 0, 0);
             ScrollView scroll = new ScrollView
             {
@@ -163,7 +163,7 @@ namespace TelsaVia
         /// </summary>
         private async void StartEbookTap()
         {
-            await ManageUserAsync();
+            await EbookSignInAsync();
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace TelsaVia
         /// </summary>
         private async void StartHomeworkTap()
         {
-            await FunctionAsync();
+            await HomeworkSignInAsync();
         }
 
         private void Logout_Clicked(object sender, EventArgs e)

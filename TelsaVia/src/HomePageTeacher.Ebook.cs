@@ -15,7 +15,7 @@ namespace TelsaVia
         /// Signs in with the session credentials and device details, stores the server's channel,
         /// token, class, socket and franchise in Session, then replaces the main page with Home2.
         /// </summary>
-        public async void SendLoginData()
+        public async void EbookSignIn()
         {
             try
             {

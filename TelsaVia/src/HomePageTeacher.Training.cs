@@ -15,7 +15,7 @@ namespace TelsaVia
         /// session values and replaces the main page with the home page; any other status shows the
         /// server's message.
         /// </summary>
-        async void SignIn_Clicked()
+        async void TrainingSignIn()
         {
           
             try

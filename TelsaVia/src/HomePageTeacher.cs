@@ -80,7 +80,7 @@ namespace TelsaVia
                 Width = new GridLength(300, GridUnitType.Absolute)
             });
 
-            Frame frame = new Frame {
+            Frame training = new Frame {
                 BackgroundColor = Color.FromHex("#fffdf7"),
                 HasShadow = true,
                 Padding = new Thickness(0, 10, 0, 0),
@@ -106,7 +106,7 @@ namespace TelsaVia
             };
             // The tap recognizer is attached to the frame's inner StackLayout, so taps on the
             // image or label open the page.
-            frame.Content.GestureRecognizers.Add(new TapGestureRecognizer {
+            training.Content.GestureRecognizers.Add(new TapGestureRecognizer {
                 Command = new Command(async () =>
                  {
 
@@ -153,7 +153,7 @@ namespace TelsaVia
                  })
             });
 
-            Frame frame2 = new Frame
+            Frame ebook = new Frame
             {
                 BackgroundColor = Color.FromHex("#fffdf7"),
                 HasShadow = true,
@@ -183,7 +183,7 @@ namespace TelsaVia
             };
 
             // This is the same flow as the training tile, with 2 passed to Search.
-            frame2.Content.GestureRecognizers.Add(new TapGestureRecognizer
+            ebook.Content.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(async () =>
                 {
@@ -226,8 +226,8 @@ namespace TelsaVia
             // The training tile goes in column 1 and the e-book tile in column 0, so the e-book
             // tile shows on the left even though it is built second. Each column is a fixed 300
             // units wide.
-            grid.Children.Add(frame, 1, 0);
-            grid.Children.Add(frame2, 0, 0);
+            grid.Children.Add(training, 1, 0);
+            grid.Children.Add(ebook, 0, 0);
 
             var scroll = new ScrollView();
             scroll.Content = new StackLayout{

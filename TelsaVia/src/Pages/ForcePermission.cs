@@ -174,12 +174,12 @@ namespace TelsaVia.Pages
         /// the switch back off, which fires Toggled again but is ignored there because the switch
         /// is off.
         /// </summary>
-        async void PermitCamera(Switch x)
+        async void PermitCamera(Switch toggle)
         {
             var status = await Utils.CheckPermissions(Permission.Camera);
             if (status != PermissionStatus.Granted)
             {
-                x.IsToggled = false;
+                toggle.IsToggled = false;
             }
             else
             {
@@ -188,23 +188,23 @@ namespace TelsaVia.Pages
                 });
                 // Setting the switch to on when it already is raises no new Toggled event, so this
                 // does not loop back into another request.
-                x.IsToggled = true;
+                toggle.IsToggled = true;
             }
         }
 
-        async void PermitLocation(Switch x)
+        async void PermitLocation(Switch toggle)
         {
             var status = await Utils.CheckPermissions(Permission.Location);
             if (status != PermissionStatus.Granted)
             {
-                x.IsToggled = false;
+                toggle.IsToggled = false;
             }
             else
             {
                 Device.BeginInvokeOnMainThread(() => {
                     btn.IsEnabled = true;
                 });
-                x.IsToggled = true;
+                toggle.IsToggled = true;
             }
         }
 

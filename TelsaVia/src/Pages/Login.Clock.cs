@@ -10,7 +10,7 @@ namespace TelsaVia.Pages
 	{
 		/// <summary>
 		/// Runs on each country pick. Sends a time_zone request for that country and, on success,
-		/// sets public_t to the server time in that country's zone.
+		/// sets countryTime to the server time in that country's zone.
 		/// </summary>
 		async void Country_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -29,9 +29,9 @@ namespace TelsaVia.Pages
 				string jsonString = JsonConvert.SerializeObject(jsonData);
 
 				// send request
-				var request = new WebClient();
+				var client = new WebClient();
 				dynamic response = JsonConvert.DeserializeObject(
-					await request.UploadStringTaskAsync(Config.Api(), jsonString));
+					await client.UploadStringTaskAsync(Config.Api(), jsonString));
 
 				// A pick made while this request ran sends its own, so this older answer is left.
 				if (countryName.ElementAt(country.SelectedIndex).Key != name)
@@ -52,17 +52,17 @@ namespace TelsaVia.Pages
 					// Get timezone information
 					TimeZoneInfo tzi = TimeZoneInfo.FindSystemTimeZoneById(
 						Convert.ToString(response.data.timezone));
-					public_t = TimeZoneInfo.ConvertTimeFromUtc(date_time, tzi);
-					public_tick = public_t.Ticks;
+					countryTime = TimeZoneInfo.ConvertTimeFromUtc(date_time, tzi);
+					countryTicks = countryTime.Ticks;
 
 					// Only this page's first successful pick starts its My Time label, and only the
-					// first in the app starts the loop. Later picks just overwrite public_t, and the
-					// running loop carries on from the new value.
+					// first in the app starts the loop. Later picks just overwrite countryTime, and
+					// the running loop carries on from the new value.
 					if (isTicking == false)
 					{
 						// Start ticking
 						isTicking = true;
-						// The My Time label shows public_tick every second from here on.
+						// The My Time label shows countryTicks every second from here on.
 						ClockTickStateMachine clock = default(ClockTickStateMachine);
 						clock.builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
 						clock.thisRef = this;
@@ -94,8 +94,8 @@ namespace TelsaVia.Pages
 			{
 				// Adds the same 500 ms that the loop sleeps, so the clock stays roughly in step
 				// with real time.
-				public_t = public_t.AddMilliseconds(500);
-				public_tick = public_t.Ticks;
+				countryTime = countryTime.AddMilliseconds(500);
+				countryTicks = countryTime.Ticks;
 
 				System.Threading.Thread.Sleep(500);
 			}

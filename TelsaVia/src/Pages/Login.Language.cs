@@ -20,23 +20,22 @@ namespace TelsaVia.Pages
             {
                 // Assumes langList enumerates in the same order as the picker's items; with
                 // nothing selected SelectedIndex is -1 and ElementAt throws.
-                var t1 = langList.ElementAt(lang.SelectedIndex);
-                var kv = t1.Key;
+                var code = langList.ElementAt(lang.SelectedIndex).Key;
 
                 dynamic item = new ExpandoObject();
                 
 
                
                 item.action = "cnl";
-                item.lang = kv;
-                string i = Newtonsoft.Json.JsonConvert.SerializeObject(item);
+                item.lang = code;
+                string json = Newtonsoft.Json.JsonConvert.SerializeObject(item);
 
                 WebClient wc = new WebClient();
                 // The upload is awaited, so the page stays responsive until the server answers.
-                var response = await wc.UploadStringTaskAsync(Config.Api(), i);
+                var response = await wc.UploadStringTaskAsync(Config.Api(), json);
 
                 // A pick made while this request ran sends its own, so this older answer is left.
-                if (langList.ElementAt(lang.SelectedIndex).Key != kv)
+                if (langList.ElementAt(lang.SelectedIndex).Key != code)
                 {
                     return;
                 }
@@ -59,7 +58,7 @@ namespace TelsaVia.Pages
 
                     // Only the key "ar" gets Start alignment; every other language gets End, so
                     // the alignment is reset on each successful pick.
-                    if (kv == "ar")
+                    if (code == "ar")
                     {
                         Lcountry.HorizontalTextAlignment = TextAlignment.Start;
                         Llang.HorizontalTextAlignment = TextAlignment.Start;

@@ -24,11 +24,11 @@ namespace TelsaVia.Pages
                 // begins.
                 Task.Run(async () =>
                 {
-                    await One();
+                    await ShowBusy();
 
                 }).ContinueWith(async (b) =>
                 {
-                    await Three();
+                    await StartLogin();
 
                 });
 
@@ -49,7 +49,7 @@ namespace TelsaVia.Pages
 
         }
 
-        async Task One()
+        async Task ShowBusy()
         {
             await Task.Run(() =>
             {
@@ -67,7 +67,7 @@ namespace TelsaVia.Pages
 
 
 
-        async Task Three()
+        async Task StartLogin()
         {
             await Task.Run(() =>
             {
@@ -190,13 +190,13 @@ namespace TelsaVia.Pages
                             Device.BeginInvokeOnMainThread(delegate ()
                             {
 
-                                // public_tick counts in 100-nanosecond DateTime ticks, so adding
+                                // countryTicks counts in 100-nanosecond DateTime ticks, so adding
                                 // 10,000,000 advances the shown time by exactly one second each
                                 // pass, e.g. 12:00:00 becomes 12:00:01. The clock is advanced by
                                 // counting, not read from the system clock, so a delayed tick
                                 // makes it run slow.
-                                Login.public_tick += 10000000L;
-                                DateTime dateTime = new DateTime(Login.public_tick);
+                                Login.countryTicks += 10000000L;
+                                DateTime dateTime = new DateTime(Login.countryTicks);
 
                                 login.myTime.Text = dateTime.ToString("dddd HH:mm:ss tt");
 

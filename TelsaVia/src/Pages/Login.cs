@@ -30,8 +30,8 @@ namespace TelsaVia.Pages
         DateTime timeUtc;
         bool isTicking;
         static bool timeTicking;
-        static DateTime public_t;
-        static long public_tick;
+        static DateTime countryTime;
+        static long countryTicks;
         /// <summary>
         /// Runs on every appearance, so a permission the user denied or revoked is asked for again
         /// each time the page is shown.

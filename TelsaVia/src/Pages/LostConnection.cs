@@ -10,9 +10,9 @@ namespace TelsaVia.Pages
 	public class LostConnection : ContentPage
     {
 		/// <summary>
-		/// The x argument is not read here.
+		/// The home argument is not read here.
 		/// </summary>
-		public LostConnection (Home2 x)
+		public LostConnection (Home2 home)
 		{
             StackLayout sl = new StackLayout();
             sl.Orientation = StackOrientation.Vertical;
