@@ -72,7 +72,7 @@ namespace TelsaVia
             public static string Manufacture = DeviceInfo.Manufacturer;
             public static string Platform = DeviceInfo.Platform.ToString();
             public static string Idiom = DeviceInfo.Idiom.ToString();
-            public static string Model = DeviceInfo.Model.ToString();
+            public static string Model = DeviceInfo.Model;
             public static string Type = DeviceInfo.DeviceType.ToString();
         }
     }

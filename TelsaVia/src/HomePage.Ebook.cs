@@ -47,11 +47,6 @@ namespace TelsaVia
                 // Any status other than the exact lowercase "success", including a missing one,
                 // takes the error branch.
                 if(Convert.ToString(data.status) =="success"){
-                    dynamic result = new ExpandoObject();
-                    result.fid = Convert.ToString(data.data.franchise);
-                            result.sid = Convert.ToString(data.data.studentid);
-                            result.token = Convert.ToString(data.data.token);
-                            result.language = Convert.ToString(data.data.language);
                             Session.channelId = Convert.ToString(data.data.channel);
                             Session.channelWeb = Convert.ToString(data.data.webChannel);
                             // The key stored for the session is the token the server returned.

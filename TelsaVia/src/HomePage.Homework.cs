@@ -47,12 +47,6 @@ namespace TelsaVia
                 // failure and shows the server's message.
                 if (Convert.ToString(result.status) == "success")
                 {
-                    dynamic session = new ExpandoObject();
-                    session.fid = Convert.ToString(result.data.franchise);
-                    session.sid = Convert.ToString(result.data.studentid);
-                    session.token = Convert.ToString(result.data.token);
-                    session.language = Convert.ToString(result.data.language);
-                    Session.channelId = Convert.ToString(result.data.channel);
                     Session.channelId = Convert.ToString(result.data.channel);
                     Session.channelWeb = Convert.ToString(result.data.webChannel);
                     Session.key = Convert.ToString(result.data.token);

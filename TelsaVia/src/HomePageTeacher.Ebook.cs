@@ -47,11 +47,6 @@ namespace TelsaVia
                 // missing one, shows the server's message instead.
                 if (Convert.ToString(result.status) == "success")
                 {
-                    dynamic response = new ExpandoObject();
-                    response.fid = Convert.ToString(result.data.franchise);
-                    response.sid = Convert.ToString(result.data.studentid);
-                    response.token = Convert.ToString(result.data.token);
-                    response.language = Convert.ToString(result.data.language);
                     Session.channelId = Convert.ToString(result.data.channel);
                     Session.channelWeb = Convert.ToString(result.data.webChannel);
                     // The token is kept as Session.key for later requests.

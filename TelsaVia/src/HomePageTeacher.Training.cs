@@ -54,11 +54,6 @@ namespace TelsaVia
                 // throwing, so it falls to the error branch.
                 if (Convert.ToString(result.status) == "success")
                 {
-                    dynamic waveform = new ExpandoObject();
-                    waveform.fid = Convert.ToString(result.data.franchise);
-                    waveform.sid = Convert.ToString(result.data.studentid);
-                    waveform.token = Convert.ToString(result.data.token);
-                    waveform.language = Convert.ToString(result.data.language);
                     Session.channelId = Convert.ToString(result.data.channel);
                     Session.channelWeb = Convert.ToString(result.data.webChannel);
                     Session.key = Convert.ToString(result.data.token);

@@ -127,17 +127,7 @@ namespace TelsaVia.Pages
             ai.IsVisible = false;
             ai.IsRunning = false;
 
-            var currentUrl = e.Url;
-
-            // Both branches store the same value.
-            if (currentUrl.ToString() != "" && currentUrl.ToString() != null)
-            {
-                Session.currentUrl = currentUrl.ToString();
-            }
-            else
-            {
-                Session.currentUrl = currentUrl.ToString();
-            }
+            Session.currentUrl = e.Url;
 
             // The portal signals logout through the URL. Session fields are blanked, the cookie
             // container is replaced so that the next login starts without old cookies, and the
@@ -169,7 +159,7 @@ namespace TelsaVia.Pages
 
             // First visit to the main page reloads it once with "?cache" added. The flag stops the
             // reload from triggering again on its own navigation.
-            if (e.Url.ToString().Contains("mainPage/v3/mainpage.php") && first )
+            if (e.Url.Contains("mainPage/v3/mainpage.php") && first )
             {
                 wb.Source = e.Url + "?cache";
 

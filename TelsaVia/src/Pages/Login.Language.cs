@@ -46,14 +46,14 @@ namespace TelsaVia.Pages
                 {
                     // Each server text arrives as Base64 of UTF-8 bytes; for example "SGk="
                     // decodes to "Hi".
-                    title.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.title))));
-                    Lcountry.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.countryText))));
-                    Llang.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.languageText))));
+                    title.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.title)));
+                    Lcountry.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.countryText)));
+                    Llang.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.languageText)));
 
-                    Lusername.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.usernameText))));
-                    Lpassword.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.passwordText))));
+                    Lusername.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.usernameText)));
+                    Lpassword.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.passwordText)));
 
-                    btn.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.loginText))));
+                    btn.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.loginText)));
 
 
                     // Only the key "ar" gets Start alignment; every other language gets End, so
@@ -76,33 +76,33 @@ namespace TelsaVia.Pages
                     }
 
 
-                    tac.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.tac))));
-                    policies.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.policies))));
-                    fpassword.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.fpassword))));
-                    trade.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.trademarks))));
+                    tac.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.tac)));
+                    policies.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.policies)));
+                    fpassword.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.fpassword)));
+                    trade.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.trademarks)));
 
 
                     // cpr is decoded twice, once for the label and once for Session; both must
                     // keep reading the same field.
-                    cpr.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr))));
-                    fsu.Text = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.sfr))));
+                    cpr.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr)));
+                    fsu.Text = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.sfr)));
 
                     // These Session captions are kept for later pages and are only replaced on a
                     // successful response.
-                    Session.cpr = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr))));
-                    Session.pelsalor = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor))));
-                    Session.imahomework = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.imahomework))));
+                    Session.cpr = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.cpr)));
+                    Session.pelsalor = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor)));
+                    Session.imahomework = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.imahomework)));
 
-                    Session.logout = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.logout))));
+                    Session.logout = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.logout)));
 
 
 
-                    Session.training = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.training))));
-                    Session.url_session_title = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_title))));
-                    Session.url_session_message = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_message))));
-                    Session.url_session_ok = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_ok))));
-                    Session.url_session_no = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_no))));
-                    Session.pelsalor_label = Convert.ToString(Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor_label))));
+                    Session.training = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.training)));
+                    Session.url_session_title = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_title)));
+                    Session.url_session_message = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_message)));
+                    Session.url_session_ok = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_ok)));
+                    Session.url_session_no = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.url_session_no)));
+                    Session.pelsalor_label = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(resp.data.pelsalor_label)));
 
 
 

@@ -82,15 +82,6 @@ namespace TelsaVia.Pages
 
                         if (Convert.ToString(result2.status) == "success")
                         {
-                            dynamic user = new ExpandoObject();
-                            user.fid = Convert.ToString(result2.data.franchid);
-                            user.sid = Convert.ToString(result2.data.studentid);
-                            user.token = Convert.ToString(result2.data.token);
-                            user.language = Convert.ToString(result2.data.language);
-                            user.country = Convert.ToString(result2.data.country);
-                            // Copies the password already sent in data2, not the current field
-                            // text.
-                            user.password = data2.password;
                             Session.username = username.Text;
                             Session.password = password.Text;
                             Session.language = langList.ElementAt(lang.SelectedIndex).Key;
