@@ -190,12 +190,12 @@ namespace TelsaVia.Pages
                             Device.BeginInvokeOnMainThread(delegate ()
                             {
 
-                                // countryTicks counts in 100-nanosecond DateTime ticks, so adding
-                                // 10,000,000 advances the shown time by exactly one second each
-                                // pass, e.g. 12:00:00 becomes 12:00:01. The clock is advanced by
+                                // countryTicks counts in DateTime ticks, so adding a second's
+                                // ticks advances the shown time by exactly one second each pass,
+                                // e.g. 12:00:00 becomes 12:00:01. The clock is advanced by
                                 // counting, not read from the system clock, so a delayed tick
                                 // makes it run slow.
-                                Login.countryTicks += 10000000L;
+                                Login.countryTicks += TimeSpan.TicksPerSecond;
                                 DateTime dateTime = new DateTime(Login.countryTicks);
 
                                 login.myTime.Text = dateTime.ToString("dddd HH:mm:ss tt");
